@@ -143,22 +143,10 @@ namespace DesktopLibrary {
         {
             lock (state)
             {
-                if (displayModes == null)
-                {
-                    displayModes = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "display-modes.txt"))
-                        .Where(line => line.Trim().Length > 0)
-                        .Select(line => line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(uint.Parse).ToArray())
-                        .Select(v => new DEVMODE { dmPelsWidth = v[0], dmPelsHeight = v[1], dmBitsPerPel = v[2], dmDisplayFrequency = v[3] })
-                        .ToList();
-                    currentMode = displayModes[0];
-                }
-                if (iModeNum != ENUM_CURRENT_SETTINGS && (iModeNum < 0 || iModeNum >= displayModes.Count))
+                List<DEVMODE> modes = DisplayModes();
+                if (iModeNum != ENUM_CURRENT_SETTINGS && (iModeNum < 0 || iModeNum >= modes.Count))
                     return false;
-                DEVMODE mode = iModeNum == ENUM_CURRENT_SETTINGS ? currentMode : displayModes[iModeNum];
-                lpDevMode.dmPelsWidth = mode.dmPelsWidth;
-                lpDevMode.dmPelsHeight = mode.dmPelsHeight;
-                lpDevMode.dmBitsPerPel = mode.dmBitsPerPel;
-                lpDevMode.dmDisplayFrequency = mode.dmDisplayFrequency;
+                lpDevMode = iModeNum == ENUM_CURRENT_SETTINGS ? currentMode : modes[iModeNum];
                 return true;
             }
         }
@@ -168,13 +156,31 @@ namespace DesktopLibrary {
             DEVMODE wanted = lpDevMode;
             lock (state)
             {
-                if (displayModes == null || !displayModes.Any(m => m.dmPelsWidth == wanted.dmPelsWidth && m.dmPelsHeight == wanted.dmPelsHeight
+                if (!DisplayModes().Any(m => m.dmPelsWidth == wanted.dmPelsWidth && m.dmPelsHeight == wanted.dmPelsHeight
                     && m.dmBitsPerPel == wanted.dmBitsPerPel && m.dmDisplayFrequency == wanted.dmDisplayFrequency))
                     return DISP_CHANGE_BADMODE;
                 currentMode = wanted;
             }
             Console.WriteLine("display mode: {0} x {1}, {2}-Bit, {3} Hz", wanted.dmPelsWidth, wanted.dmPelsHeight, wanted.dmBitsPerPel, wanted.dmDisplayFrequency);
             return DISP_CHANGE_SUCCESSFUL;
+        }
+
+        /// <summary>
+        /// The adapter's modes, read from display-modes.txt beside the program on first use; the
+        /// first is the current mode until one is applied.
+        /// </summary>
+        private static List<DEVMODE> DisplayModes()
+        {
+            if (displayModes == null)
+            {
+                displayModes = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "display-modes.txt"))
+                    .Where(line => line.Trim().Length > 0)
+                    .Select(line => line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(uint.Parse).ToArray())
+                    .Select(v => new DEVMODE { dmPelsWidth = v[0], dmPelsHeight = v[1], dmBitsPerPel = v[2], dmDisplayFrequency = v[3] })
+                    .ToList();
+                currentMode = displayModes[0];
+            }
+            return displayModes;
         }
 
         /// <summary>
