@@ -73,8 +73,10 @@ namespace DesktopLibrary {
         {
             lock (state)
             {
-                if (!desktopHandles.TryGetValue(hDesktop, out inputDesktop))
+                String name;
+                if (!desktopHandles.TryGetValue(hDesktop, out name))
                     return false;
+                inputDesktop = name;
                 Console.WriteLine("input desktop: " + inputDesktop);
                 return true;
             }
