@@ -114,7 +114,7 @@ namespace DesktopTray.Tests {
             Console.SetOut(output);
             try
             {
-                this.Press("keydown ctrl+alt sleep 0.1 keydown Right sleep 0.1 keyup Right keyup ctrl+alt");
+                this.PressHotkey("Right");
                 Assert.Equal(String.Empty, output.ToString());
             }
             finally
@@ -124,11 +124,11 @@ namespace DesktopTray.Tests {
 
             Desktop.Create("Desktop 2");
             Desktop.Create("Desktop 1");
-            this.Press("keydown ctrl+alt sleep 0.1 keydown Left sleep 0.1 keyup Left keyup ctrl+alt");
+            this.PressHotkey("Left");
             Assert.Equal("Desktop 2", Desktop.GetDesktopForThread());
-            this.Press("keydown ctrl+alt sleep 0.1 keydown Right sleep 0.1 keyup Right keyup ctrl+alt");
+            this.PressHotkey("Right");
             Assert.Equal("Default", Desktop.GetDesktopForThread());
-            this.Press("keydown ctrl+alt sleep 0.1 keydown Right sleep 0.1 keyup Right keyup ctrl+alt");
+            this.PressHotkey("Right");
             Assert.Equal("Desktop 1", Desktop.GetDesktopForThread());
         }
 
@@ -211,6 +211,14 @@ namespace DesktopTray.Tests {
         private static String Tree(ToolStripItemCollection items)
         {
             return String.Join(" ", items.Cast<ToolStripMenuItem>().Select(item => item.Text + (item.HasDropDownItems ? "(" + Tree(item.DropDownItems) + ")" : String.Empty)));
+        }
+
+        /// <summary>
+        /// Presses Ctrl+Alt with the given arrow key.
+        /// </summary>
+        private void PressHotkey(String arrow)
+        {
+            this.Press("keydown ctrl+alt sleep 0.1 keydown " + arrow + " sleep 0.1 keyup " + arrow + " keyup ctrl+alt");
         }
 
         /// <summary>
