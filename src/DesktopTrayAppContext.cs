@@ -29,6 +29,11 @@ namespace DesktopTray {
         private ToolStripMenuItem modesItem;
 
         /// <summary>
+        /// bold font of the current desktop's item, made once and reused on every opening
+        /// </summary>
+        private System.Drawing.Font boldFont;
+
+        /// <summary>
         /// Initialises a new instance of the <see cref="DesktopTrayAppContext"/> class.
         /// </summary>
         public DesktopTrayAppContext()
@@ -103,9 +108,9 @@ namespace DesktopTray {
                         index = desktopList.Count - 1;
                 }
 
-                // No switch is made when the target is already the current desktop, as happens
-                // when only one desktop exists.
-                if (desktopList[index] != curDesktop)
+                // No switch is made when the current desktop is not listed, or when the target is
+                // already the current desktop, as happens when only one desktop exists.
+                if (index != -1 && desktopList[index] != curDesktop)
                     Desktop.SwitchToDesktop(desktopList[index]);
             }
             catch (Exception ex)
@@ -183,7 +188,14 @@ namespace DesktopTray {
             {
                 String currDesktop = Desktop.GetDesktopForThread();
                 // The desktop entries are rebuilt on every opening, so desktops created or closed
-                // since the last opening are listed.
+                // since the last opening are listed. The old entries are disposed, all but the
+                // reused modes item.
+                for (int i = this.menuStrip.Items.Count - 1; i >= 0; i--)
+                {
+                    if (this.menuStrip.Items[i] != this.modesItem)
+                        this.menuStrip.Items[i].Dispose();
+                }
+
                 this.menuStrip.Items.Clear();
 
                 foreach (String desktopName in this.SortedDesktopNames)
@@ -203,7 +215,9 @@ namespace DesktopTray {
                     }
                     else
                     {
-                        desktopItem.Font = new System.Drawing.Font(desktopItem.Font, System.Drawing.FontStyle.Bold);
+                        if (this.boldFont == null)
+                            this.boldFont = new System.Drawing.Font(desktopItem.Font, System.Drawing.FontStyle.Bold);
+                        desktopItem.Font = this.boldFont;
                     }
                 }
 

@@ -51,6 +51,12 @@ namespace DesktopTray.Tests {
             Assert.Empty(current.DropDownItems);
             Assert.False(menu[1].Font.Bold);
             Assert.Equal(new[] { "Switch", "Close" }, ((ToolStripMenuItem)menu[2]).DropDownItems.Cast<ToolStripItem>().Select(item => item.Text));
+
+            // Reopening disposes the old entries and makes no new bold font.
+            ToolStripItem[] old = menu.Cast<ToolStripItem>().ToArray();
+            menu = this.OpenMenu();
+            Assert.Equal(new[] { true, true, true, false, true, true, true, true }, old.Select(item => item.IsDisposed));
+            Assert.Same(current.Font, menu[0].Font);
         }
 
         [Fact]
