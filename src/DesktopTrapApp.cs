@@ -15,8 +15,7 @@ namespace DesktopTray {
         [STAThread]
         static void Main()
         {
-            DesktopTrayAppContext ctx = new DesktopTrayAppContext();
-            Application.Run(ctx);
+            Application.Run(new DesktopTrayAppContext());
         }
     }
 }
