@@ -420,8 +420,8 @@ namespace DesktopTray {
         {
             try
             {
-                ToolStripItem ctrl = (ToolStripItem)sender;
-                DisplayMode mode = (DisplayMode)ctrl.Tag;
+                ToolStripItem item = (ToolStripItem)sender;
+                DisplayMode mode = (DisplayMode)item.Tag;
                 // Assigning this property applies the chosen mode to the primary display.
                 Adapter.PrimaryAdapter.CurrentDisplayMode = mode;
             }
